@@ -81,7 +81,7 @@ namespace EVTENO
                 Console.Write(t.ToString() + "\n");
                 // Only concrete classes deriving from AWrapper are kept; each needs a public
                 // parameterless constructor for CreateInstance below.
-                if (t.IsClass && typeof(AWrapper).IsAssignableFrom(t))
+                if (t.IsClass && !t.IsAbstract && typeof(AWrapper).IsAssignableFrom(t))
                 {
                     listOfObjectTypes.Add(t);
                 }
@@ -108,24 +108,45 @@ namespace EVTENO
             {
                 Socket s = listener.AcceptSocket();
                 myCommunicator comm = new myCommunicator(s);
-                string callMsg = comm.getMessage();
+                string callMsg;
+                // A request that breaks off or is no frame is dropped, and the next client is served.
+                try
+                {
+                    callMsg = comm.getMessage();
+                }
+                catch (Exception ex) when (ex is EndOfStreamException || ex is FormatException || ex is SocketException)
+                {
+                    Console.Write("\n  request dropped: {0}", ex.Message);
+                    continue;
+                }
+                finally
+                {
+                    s.Close();
+                }
                 Console.Write("\n" + callMsg);
                 // The client's first message is taken as a module name; an unknown name yields
-                // null from the Hashtable.
+                // null from the Hashtable, and the request is dropped.
                 AWrapper v = (AWrapper)callTable[callMsg];
+                if (v == null)
+                {
+                    Console.Write("\n  no module named {0}", callMsg);
+                    continue;
+                }
                 exec.Register(v);
                 exec.PostRemoteMessage("<msg>Remote message from d</msg>");
             }
         }
         catch (SocketException ex)
         {
-            // 10048 is WSAEADDRINUSE; other socket errors leave the loop silently and go on to
-            // shutdown.
+            // 10048 is WSAEADDRINUSE; other socket errors are printed, then leave the loop and
+            // go on to shutdown.
             if (ex.ErrorCode == 10048 /* WSAEADDRINUSE */)
             {
                 Console.WriteLine("\n  Connection to this port failed.");
                 Console.WriteLine("\n  Another server is listening on this port.\n\n");
             }
+            else
+                Console.WriteLine("\n  " + ex.Message);
         }
         // Every module gets a quit message before the executive's own queue is told to quit.
         foreach (var item in callTable.Values)

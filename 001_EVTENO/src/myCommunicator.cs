@@ -36,11 +36,13 @@
               // accumulate incoming bytes one at a time
               char ch = ' ';
               int len = "</msg>".Length;
-              // The loop exits only on a matched closing tag; a closed connection makes Read
-              // return 0 and leaves data unchanged, so the loop can keep appending the last byte.
+              // The loop exits only on a matched closing tag; a connection that closes before it
+              // throws EndOfStreamException.
               for (; ; )
               {
                   int cnt = _s.Read(data, 0, 1);
+                  if (cnt <= 0)
+                      throw new EndOfStreamException("Connection closed before end of message");
                   // Each byte is widened straight to a char, which is correct only for ASCII input
                   // such as Base64 and the tags.
                   ch = (char)data[0];
@@ -92,6 +94,8 @@
               for (; ; )
               {
                   int cnt = _sock.Receive(data, 0, 1, SocketFlags.None);
+                  if (cnt <= 0)
+                      throw new EndOfStreamException("Connection closed before end of message");
                   ch = (char)data[0];
                   strBuilder.Append(ch);
                   int n = strBuilder.Length;
@@ -154,6 +158,8 @@
               for (; ; )
               {
                   int cnt = _s.Read(data, 0, 1);
+                  if (cnt <= 0)
+                      throw new EndOfStreamException("Connection closed before end of message");
                   ch = (char)data[0];
                   strBuilder.Append(ch);
                   int n = strBuilder.Length;
@@ -193,6 +199,8 @@
               for (; ; )
               {
                   int cnt = _sock.Receive(data, 0, 1, SocketFlags.None);
+                  if (cnt <= 0)
+                      throw new EndOfStreamException("Connection closed before end of message");
                   ch = (char)data[0];
                   strBuilder.Append(ch);
                   int n = strBuilder.Length;

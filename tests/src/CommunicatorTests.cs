@@ -1,7 +1,9 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace tests
@@ -41,12 +43,14 @@ namespace tests
     }
 
     [Fact]
-    public void executive_reads_Quit_unencoded_and_nothing_without_an_endpoint()
+    public void executive_reads_Quit_unencoded_nothing_without_an_endpoint_and_throws_on_a_cut_frame()
     {
       var quit = new MemoryStream(Encoding.ASCII.GetBytes("<msg>Quit</msg>"));
       Assert.Equal("quit", new EVTENO.myCommunicator(quit).getMessage());
       Assert.Equal("", new EVTENO.myCommunicator().getMessage());
       Assert.Empty(new EVTENO.myCommunicator().getBytes());
+      var cut = Task.Run(() => new EVTENO.myCommunicator(new MemoryStream(Encoding.ASCII.GetBytes("<msg>d3Jh"))).getMessage());
+      Assert.IsType<EndOfStreamException>(Assert.Throws<AggregateException>(() => cut.Wait(5000)).InnerException);
     }
 
     [Fact]

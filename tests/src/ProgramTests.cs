@@ -45,13 +45,17 @@ namespace tests
     }
 
     [Fact]
-    public void executive_loads_the_plugins_and_routes_each_request()
+    public void executive_loads_the_plugins_routes_each_request_and_drops_bad_ones()
     {
       using (var run = new Mono("001_EVTENO/bin/Debug", "executive.exe"))
       {
         run.waitFor("Waiting for clients to connect");
         Assert.Contains("name of the calleeeee wrapper\n", run.output());
         Assert.Contains("name of the calleeeee wrapper2\n", run.output());
+        // A frame cut off, one that is no Base64 and an unknown name are dropped; the server goes on.
+        foreach (string bad in new[] { "<msg>d3Jh", "<msg>*</msg>", "<msg>d3JhcHBlcjM=</msg>" })
+          using (var client = new TcpClient("127.0.0.1", 2048))
+            client.GetStream().Write(Encoding.ASCII.GetBytes(bad), 0, bad.Length);
         foreach (string name in new[] { "wrapper2", "wrapper" })
           using (var client = new TcpClient("127.0.0.1", 2048))
             new EVTENO.myCommunicator(client.GetStream()).sendMessage(name);
