@@ -22,7 +22,7 @@ namespace tests
       public Mono(string dir, string exe)
       {
         string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(root, "001_EVTENO")))
+        while (!Directory.Exists(Path.Combine(root, "EVTENO")))
           root = Path.GetDirectoryName(root.TrimEnd('/'));
         var info = new ProcessStartInfo("mono", exe);
         info.WorkingDirectory = Path.Combine(root, dir);
@@ -47,7 +47,7 @@ namespace tests
     [Fact]
     public void executive_loads_the_plugins_routes_each_request_and_drops_bad_ones()
     {
-      using (var run = new Mono("001_EVTENO/bin/Debug", "executive.exe"))
+      using (var run = new Mono("EVTENO/bin/Debug", "executive.exe"))
       {
         run.waitFor("Waiting for clients to connect");
         Assert.Contains("name of the calleeeee wrapper\n", run.output());
@@ -72,7 +72,7 @@ namespace tests
       holder.Start();
       try
       {
-        using (var run = new Mono("001_EVTENO/bin/Debug", "executive.exe"))
+        using (var run = new Mono("EVTENO/bin/Debug", "executive.exe"))
         {
           Assert.True(run.p.WaitForExit(20000));
           run.waitFor("Another server is listening on this port.");
@@ -88,7 +88,7 @@ namespace tests
       listener.Start();
       try
       {
-        using (var run = new Mono("004_socketDemo/bin/Debug", "client.exe"))
+        using (var run = new Mono("socketDemo/bin/Debug", "client.exe"))
         {
           foreach (string name in new[] { "wrapper", "wrapper2", "wrapper", "wrapper2", "wrapper" })
           {
@@ -107,7 +107,7 @@ namespace tests
     [Fact]
     public void client_with_no_server_prints_the_error_and_ends()
     {
-      using (var run = new Mono("004_socketDemo/bin/Debug", "client.exe"))
+      using (var run = new Mono("socketDemo/bin/Debug", "client.exe"))
       {
         Assert.True(run.p.WaitForExit(20000));
         run.waitFor("Connection refused");
