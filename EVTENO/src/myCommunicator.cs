@@ -26,10 +26,9 @@
           }
 
           /// <summary>
-          /// Despite its name this reads from the Stream; it blocks until the bytes received so far
-          /// end with "&lt;/msg&gt;".
+          /// Reads from the Stream; it blocks until the bytes received so far end with "&lt;/msg&gt;".
           /// </summary>
-          public string getFromSocket()/* get an XML formatted string */
+          public string getFromStream()/* get an XML formatted string */
           {
               StringBuilder strBuilder = new StringBuilder();
               byte[] data = new byte[1];
@@ -81,10 +80,9 @@
           }
 
           /// <summary>
-          /// Despite its name this reads from the Socket; it is otherwise the same as
-          /// getFromSocket.
+          /// Reads from the Socket; it is otherwise the same as getFromStream.
           /// </summary>
-          public string getFromStream()/* get an XML formatted string */
+          public string getFromSocket()/* get an XML formatted string */
           {
               StringBuilder strBuilder = new StringBuilder();
               byte[] data = new byte[1];
@@ -133,22 +131,22 @@
           {
               if (_s != null)
               {
-                  string firststring = this.getFromSocket();
+                  string firststring = this.getFromStream();
                   return firststring;
               }
               if (_sock != null)
               {
-                  string firststring = this.getFromStream();
+                  string firststring = this.getFromSocket();
                   return firststring;
               }
               return "";
           }
 
           /// <summary>
-          /// Same framing as getFromSocket, but returns the decoded bytes without converting them
+          /// Same framing as getFromStream, but returns the decoded bytes without converting them
           /// to ASCII.
           /// </summary>
-          public byte[] getBytesFromSocket()/* get the bytes of an XML formatted message */
+          public byte[] getBytesFromStream()/* get the bytes of an XML formatted message */
           {
               StringBuilder strBuilder = new StringBuilder();
               byte[] data = new byte[1];
@@ -189,7 +187,7 @@
               }
           }
 
-          public byte[] getBytesFromStream()/* get the bytes of an XML formatted message */
+          public byte[] getBytesFromSocket()/* get the bytes of an XML formatted message */
           {
               StringBuilder strBuilder = new StringBuilder();
               byte[] data = new byte[1];
@@ -235,11 +233,11 @@
           {
               if (_s != null)
               {
-                  return this.getBytesFromSocket();
+                  return this.getBytesFromStream();
               }
               if (_sock != null)
               {
-                  return this.getBytesFromStream();
+                  return this.getBytesFromSocket();
               }
               return Encoding.ASCII.GetBytes("");
           }

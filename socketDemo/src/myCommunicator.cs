@@ -32,7 +32,7 @@ namespace socketDemo
 
     //------------<Get a message from stream>--------------------
 
-    public string getFromSocket()
+    public string getFromStream()
     {
       StringBuilder sb = new StringBuilder();
       byte[] b = new byte[1];
@@ -81,7 +81,7 @@ namespace socketDemo
     }
     //------------<Get a message from socket>--------------------
 
-    public string getFromStream()
+    public string getFromSocket()
     {
       StringBuilder sb = new StringBuilder();
       byte[] b = new byte[1];
@@ -129,12 +129,12 @@ namespace socketDemo
       // set, the result is an empty string and nothing is read.
       if (_s != null)
       {
-        string temp = getFromSocket();
+        string temp = getFromStream();
         return temp;
       }
       else if (_sock != null)
       {
-        string temp = getFromStream();
+        string temp = getFromSocket();
         return temp;
       }
       else
@@ -142,7 +142,7 @@ namespace socketDemo
     }
     //------------<Get a message from stream>--------------------
 
-    public byte[] getBytesFromSocket()
+    public byte[] getBytesFromStream()
     {
       StringBuilder sb = new StringBuilder();
       byte[] b = new byte[1];
@@ -184,7 +184,7 @@ namespace socketDemo
     }
     //------------<Get a message from socket>--------------------
 
-    public byte[] getBytesFromStream()
+    public byte[] getBytesFromSocket()
     {
       StringBuilder sb = new StringBuilder();
       byte[] b = new byte[1];
@@ -231,12 +231,12 @@ namespace socketDemo
       // bytes when neither is set.
       if (_s != null)
       {
-        byte[] temp = getBytesFromSocket();
+        byte[] temp = getBytesFromStream();
         return temp;
       }
       else if (_sock != null)
       {
-        byte[] temp = getBytesFromStream();
+        byte[] temp = getBytesFromSocket();
         return temp;
       }
       else
