@@ -131,13 +131,11 @@
           {
               if (_s != null)
               {
-                  string firststring = this.getFromStream();
-                  return firststring;
+                  return this.getFromStream();
               }
               if (_sock != null)
               {
-                  string firststring = this.getFromSocket();
-                  return firststring;
+                  return this.getFromSocket();
               }
               return "";
           }
@@ -181,8 +179,7 @@
                       // cannot tell it apart from a Base64 payload that decodes to those bytes.
                       if (temp == "Quit")
                           return Encoding.ASCII.GetBytes("quit");
-                      byte[] buffer = Convert.FromBase64String(temp);
-                      return buffer;
+                      return Convert.FromBase64String(temp);
                   }
               }
           }
@@ -220,8 +217,7 @@
                       temp = temp.Replace("</msg>", "");
                       if (temp == "Quit")
                           return Encoding.ASCII.GetBytes("quit");
-                      byte[] buffer = Convert.FromBase64String(temp);
-                      return buffer;
+                      return Convert.FromBase64String(temp);
                   }
               }
           }

@@ -74,8 +74,7 @@ namespace socketDemo
             return "quit";
           // convert from base64 string to ascii
           byte[] decbuff = System.Convert.FromBase64String(temp);
-          string temp2 = System.Text.Encoding.ASCII.GetString(decbuff);
-          return temp2;
+          return System.Text.Encoding.ASCII.GetString(decbuff);
         }
       }
     }
@@ -115,8 +114,7 @@ namespace socketDemo
             return "quit";
           // convert from base64 string to ascii
           byte[] decbuff = System.Convert.FromBase64String(temp);
-          string temp2 = System.Text.Encoding.ASCII.GetString(decbuff);
-          return temp2;
+          return System.Text.Encoding.ASCII.GetString(decbuff);
         }
       }
     }
@@ -129,13 +127,11 @@ namespace socketDemo
       // set, the result is an empty string and nothing is read.
       if (_s != null)
       {
-        string temp = getFromStream();
-        return temp;
+        return getFromStream();
       }
       else if (_sock != null)
       {
-        string temp = getFromSocket();
-        return temp;
+        return getFromSocket();
       }
       else
         return "";
@@ -177,8 +173,7 @@ namespace socketDemo
           if (temp == "Quit")
             return System.Text.Encoding.ASCII.GetBytes("quit");
           // convert from base64 string to bytes
-          byte[] decbuff = System.Convert.FromBase64String(temp);
-          return decbuff;
+          return System.Convert.FromBase64String(temp);
         }
       }
     }
@@ -217,8 +212,7 @@ namespace socketDemo
           if (temp == "Quit")
             return System.Text.Encoding.ASCII.GetBytes("quit");
           // convert from base64 string to bytes
-          byte[] decbuff = System.Convert.FromBase64String(temp);
-          return decbuff;
+          return System.Convert.FromBase64String(temp);
         }
       }
     }
@@ -231,13 +225,11 @@ namespace socketDemo
       // bytes when neither is set.
       if (_s != null)
       {
-        byte[] temp = getBytesFromStream();
-        return temp;
+        return getBytesFromStream();
       }
       else if (_sock != null)
       {
-        byte[] temp = getBytesFromSocket();
-        return temp;
+        return getBytesFromSocket();
       }
       else
         return System.Text.Encoding.ASCII.GetBytes("");
