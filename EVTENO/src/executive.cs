@@ -8,8 +8,6 @@ using System.Collections.Generic;
 namespace EVTENO
 {
   using BelnoRia;
-  using AWrapper = BelnoRia.AWrapper;
-  using IMsgPass = BelnoRia.IMsgPass;
 
    /// <summary>
    /// Host module: it registers itself with each loaded plug-in and routes client requests to
@@ -138,9 +136,9 @@ namespace EVTENO
         }
         catch (SocketException ex)
         {
-            // 10048 is WSAEADDRINUSE; other socket errors are printed, then leave the loop and
-            // go on to shutdown.
-            if (ex.ErrorCode == 10048 /* WSAEADDRINUSE */)
+            // Socket errors other than a port in use are printed, then leave the loop and go on to
+            // shutdown.
+            if (ex.SocketErrorCode == SocketError.AddressAlreadyInUse)
             {
                 Console.WriteLine("\n  Connection to this port failed.");
                 Console.WriteLine("\n  Another server is listening on this port.\n\n");
